@@ -320,7 +320,7 @@ namespace Esquemas2
         {
             if (!pipeta)
             {
-                SolidColorBrush brush = new SolidColorBrush(this.ColorSeleccionado);
+                SolidColorBrush brush = new SolidColorBrush(borrar ? new Color() : this.ColorSeleccionado);
                 ((Rectangle)((Grid)sender).Children[0]).Fill = brush;
                 if (borrar)
                 {
@@ -353,7 +353,7 @@ namespace Esquemas2
             {
                 // MouseEnter with the button held is what lets a drag paint or erase a run of
                 // beads. The picker is not honoured here.
-                SolidColorBrush brush = new SolidColorBrush(this.m_colorSeleccionado);
+                SolidColorBrush brush = new SolidColorBrush(borrar ? new Color() : this.m_colorSeleccionado);
                 ((Rectangle)((Grid)sender).Children[0]).Fill = brush;
                 if (borrar)
                 {
@@ -608,17 +608,15 @@ namespace Esquemas2
             System.IO.BinaryReader binaryReader = new System.IO.BinaryReader(filestream);
             Int16 codprog = binaryReader.ReadInt16();
             Int16 version = binaryReader.ReadInt16();
-            iTipo = binaryReader.ReadInt16();
-            m_ancho = binaryReader.ReadInt16();
-            m_alto = binaryReader.ReadInt16();
 
-            // The header is read in full before it is checked. A foreign file has therefore
-            // already overwritten the layout and the size fields when it is rejected here.
+            // The program code and version are checked before the layout and size are taken, so
+            // a refused file leaves the pattern on screen as it was.
             if (CODPROG != codprog)
             {
                 binaryReader.Close();
                 filestream.Close();
                 MessageBox.Show("El archivo no es del tipo esq.");
+                Archivo = "";
                 return false;
             }
             if (VERSION != version)
@@ -629,6 +627,9 @@ namespace Esquemas2
                 Archivo = "";
                 return false;
             }
+            iTipo = binaryReader.ReadInt16();
+            m_ancho = binaryReader.ReadInt16();
+            m_alto = binaryReader.ReadInt16();
             // The file holds m_ancho × m_alto bead records in row-major order, the same order
             // Save_Esquema writes them and Nuevo_Esquema consumes them, so the counts must agree
             // or the colours shift.
@@ -861,8 +862,8 @@ namespace Esquemas2
                 image.BeginInit();
                 image.UriSource = new Uri(windowImportar.urlImagen);
                 image.EndInit();
-                double height = image.Height;
-                double width = image.Width;
+                double height = image.PixelHeight;
+                double width = image.PixelWidth;
                 // Large pictures are decoded smaller so one pixel becomes one bead. Setting only
                 // one decode dimension keeps the aspect ratio, with the longer side becoming 200.
                 if (width > 200 || height > 200)
@@ -883,6 +884,7 @@ namespace Esquemas2
 
                 int pixelWidth = image.PixelWidth;
                 int pixelHeight = image.PixelHeight;
+                FormatConvertedBitmap imageBgra = new FormatConvertedBitmap(image, PixelFormats.Bgra32, null, 0);
                 byte[] index = new byte[4];
                 Color[] colorrs = new Color[pixelHeight*pixelWidth];
                 int cont = 0;
@@ -897,10 +899,10 @@ namespace Esquemas2
                         rect.Height = 1;
                         try
                         {
-                            // Each pixel is copied as four bytes. They are read as B, G, R, A, so
-                            // byte 2 is red and byte 0 is blue. The alpha is forced to 255 so that
-                            // every imported pixel becomes a visible bead.
-                            image.CopyPixels(rect, index, 4, 0);
+                            // Each pixel is copied as four bytes in Bgra32, whatever the file's
+                            // format, so byte 2 is red and byte 0 is blue. The alpha is forced to
+                            // 255 so that every imported pixel becomes a visible bead.
+                            imageBgra.CopyPixels(rect, index, 4, 0);
                         }
                         catch(Exception exception)
                         {
