@@ -349,10 +349,10 @@ namespace Esquemas2
         }
         private void Window1_MouseMove(object sender, MouseEventArgs e)
         {
-            if (e.LeftButton == MouseButtonState.Pressed)
+            if (e.LeftButton == MouseButtonState.Pressed && !pipeta)
             {
                 // MouseEnter with the button held is what lets a drag paint or erase a run of
-                // beads. The picker is not honoured here.
+                // beads. While the picker is chosen a drag does neither.
                 SolidColorBrush brush = new SolidColorBrush(borrar ? new Color() : this.m_colorSeleccionado);
                 ((Rectangle)((Grid)sender).Children[0]).Fill = brush;
                 if (borrar)
@@ -409,8 +409,6 @@ namespace Esquemas2
             centro2.Children.Remove(this.rocallas);
             centro2.Children.Clear();
             this.rocallas.Children.Clear();
-            // A new pattern starts with the selected colour reset.
-            this.ColorSeleccionado = new Color();
             SolidColorBrush bordes = new SolidColorBrush(new Color() { R = 10, G = 10, B = 10, A = 255 });
 
             Grid[,] grid = new Grid[ancho, alto];
@@ -726,7 +724,7 @@ namespace Esquemas2
                 // Sizes are 22 px per bead, plus 11 for the half-bead row offset, 10 for the left
                 // margin and 22 for the ruler. For 36 × 13 at zoom 1: width 36·22 + 43 = 835,
                 // height 13·22 + 43 = 329. When the grid is rotated, width and height swap.
-                rocallas.Height = ((m_ancho * 22) + 11 + 10 + 22) * Lupa;
+                rocallas.Height = ((m_ancho * 22 * ((Tipo == "Malla")?2: 1)) + 11 + 10 + 22) * Lupa;
                 rocallas.Width = ((m_alto * 22) + 11 + 10 + 22) * Lupa;
             }
             else

@@ -42,10 +42,15 @@ namespace Esquemas2
 
         private void acceptButton_Click(object sender, RoutedEventArgs e)
         {
-            if (!short.TryParse(textBoxAncho.Text, out ancho))
+            short valor;
+            if (!short.TryParse(textBoxAncho.Text, out valor))
                 Ancho = 36;
-            if (!short.TryParse(textBoxAlto.Text, out alto))
+            else
+                Ancho = valor;
+            if (!short.TryParse(textBoxAlto.Text, out valor))
                 Alto = 13;
+            else
+                Alto = valor;
 
             DialogResult = true;
         }
