@@ -564,7 +564,18 @@ namespace Esquemas2
             if ((bool)saveFileDialog.ShowDialog())
             {
                 Archivo = saveFileDialog.FileName;
-                System.IO.FileStream filestream = new System.IO.FileStream(Archivo, System.IO.FileMode.OpenOrCreate);
+                System.IO.FileStream filestream;
+                // A locked or read-only file is refused with a message instead of closing the
+                // program with the pattern unsaved.
+                try
+                {
+                    filestream = new System.IO.FileStream(Archivo, System.IO.FileMode.Create);
+                }
+                catch (Exception)
+                {
+                    MessageBox.Show("No se puede escribir el archivo.");
+                    return;
+                }
                 System.IO.BinaryWriter binaryWriter = new System.IO.BinaryWriter(filestream);
                 Color color;
                 // The header is five Int16 values (program code, version, layout code, width,
@@ -602,50 +613,65 @@ namespace Esquemas2
         }
         private bool Load_Esquema()
         {
-            System.IO.FileStream filestream = new System.IO.FileStream(Archivo, System.IO.FileMode.Open,System.IO.FileAccess.Read);
-            System.IO.BinaryReader binaryReader = new System.IO.BinaryReader(filestream);
-            Int16 codprog = binaryReader.ReadInt16();
-            Int16 version = binaryReader.ReadInt16();
-
-            // The program code and version are checked before the layout and size are taken, so
-            // a refused file leaves the pattern on screen as it was.
-            if (CODPROG != codprog)
+            System.IO.FileStream filestream = null;
+            Int16 tipo, ancho, alto;
+            Color[] rgbaRocallas;
+            // A missing, locked or truncated file is refused like a foreign one. The layout and
+            // size are read into locals and taken only once every bead is read, so a refused
+            // file leaves the pattern on screen as it was.
+            try
             {
+                filestream = new System.IO.FileStream(Archivo, System.IO.FileMode.Open,System.IO.FileAccess.Read);
+                System.IO.BinaryReader binaryReader = new System.IO.BinaryReader(filestream);
+                Int16 codprog = binaryReader.ReadInt16();
+                Int16 version = binaryReader.ReadInt16();
+
+                if (CODPROG != codprog)
+                {
+                    binaryReader.Close();
+                    filestream.Close();
+                    MessageBox.Show("El archivo no es del tipo esq.");
+                    Archivo = "";
+                    return false;
+                }
+                if (VERSION != version)
+                {
+                    binaryReader.Close();
+                    filestream.Close();
+                    MessageBox.Show("La versión actual es anticuada para leer este documento.");
+                    Archivo = "";
+                    return false;
+                }
+                tipo = binaryReader.ReadInt16();
+                ancho = binaryReader.ReadInt16();
+                alto = binaryReader.ReadInt16();
+                // The file holds ancho × alto bead records in row-major order, the same order
+                // Save_Esquema writes them and Nuevo_Esquema consumes them, so the counts must agree
+                // or the colours shift.
+                rgbaRocallas = new Color[ancho * alto];
+                for (Int16 index = 0; index < alto * ancho; index++)
+                {
+                    rgbaRocallas[index].R = binaryReader.ReadByte();
+                    rgbaRocallas[index].G = binaryReader.ReadByte();
+                    rgbaRocallas[index].B = binaryReader.ReadByte();
+                    rgbaRocallas[index].A = binaryReader.ReadByte();
+
+                    // The fifth byte of each record is read only to keep the stream aligned on the
+                    // next bead; its value is not used.
+                    byte readIndex = binaryReader.ReadByte();
+                }
                 binaryReader.Close();
                 filestream.Close();
-                MessageBox.Show("El archivo no es del tipo esq.");
+            }
+            catch (Exception)
+            {
+                if (filestream != null) filestream.Close();
+                MessageBox.Show("No se puede leer el archivo.");
                 Archivo = "";
                 return false;
             }
-            if (VERSION != version)
-            {
-                binaryReader.Close();
-                filestream.Close();
-                MessageBox.Show("La versión actual es anticuada para leer este documento.");
-                Archivo = "";
-                return false;
-            }
-            iTipo = binaryReader.ReadInt16();
-            m_ancho = binaryReader.ReadInt16();
-            m_alto = binaryReader.ReadInt16();
-            // The file holds m_ancho × m_alto bead records in row-major order, the same order
-            // Save_Esquema writes them and Nuevo_Esquema consumes them, so the counts must agree
-            // or the colours shift.
-            Color[] rgbaRocallas = new Color[m_ancho * m_alto];
-            for (Int16 index = 0; index < m_alto * m_ancho; index++)
-            {
-                rgbaRocallas[index].R = binaryReader.ReadByte();
-                rgbaRocallas[index].G = binaryReader.ReadByte();
-                rgbaRocallas[index].B = binaryReader.ReadByte();
-                rgbaRocallas[index].A = binaryReader.ReadByte();
-
-                // The fifth byte of each record is read only to keep the stream aligned on the
-                // next bead; its value is not used.
-                byte readIndex = binaryReader.ReadByte();
-            }
-            binaryReader.Close();
-            filestream.Close();
-            Nuevo_Esquema(m_ancho, m_alto, Tipo, rgbaRocallas);
+            iTipo = tipo;
+            Nuevo_Esquema(ancho, alto, Tipo, rgbaRocallas);
             return true;
         }
         private void Load_Esquema(object sender, MouseButtonEventArgs e)
@@ -837,7 +863,14 @@ namespace Esquemas2
                 MemoryStream ms = new MemoryStream();
                 encoder.Save(ms);
                 ms.Close();
-                System.IO.File.WriteAllBytes(saveFileDialog.FileName, ms.ToArray());
+                try
+                {
+                    System.IO.File.WriteAllBytes(saveFileDialog.FileName, ms.ToArray());
+                }
+                catch (Exception)
+                {
+                    MessageBox.Show("No se puede escribir el archivo.");
+                }
                 rocallas.Background = Brushes.Transparent;
             }
         }

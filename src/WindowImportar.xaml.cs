@@ -66,7 +66,16 @@ namespace Esquemas2 {
                 BitmapImage imagenOriginal = new BitmapImage();
                 imagenOriginal.BeginInit();
                 imagenOriginal.UriSource = new Uri(ofd.FileName);
-                imagenOriginal.EndInit();
+                // A damaged file or one that is not really an image is refused here, so the
+                // import never gets a file it cannot decode.
+                try{
+                    imagenOriginal.EndInit();
+                }
+                catch (Exception){
+                    MessageBox.Show("No se puede leer la imagen.");
+                    urlImagen = "";
+                    return false;
+                }
 
                 // Pixel sizes above 32767 will later fail Int16 parsing and fall back to the
                 // defaults.
