@@ -538,16 +538,16 @@ namespace Esquemas2
         {
             pipeta = false;
             borrar = false;
-            Window2 window2 = new Window2();
+            WindowNuevo windowNuevo = new WindowNuevo();
             // Only the size and layout are used from the dialog. Starting a new pattern also
             // clears the file name.
-            if ((bool)window2.ShowDialog())
+            if ((bool)windowNuevo.ShowDialog())
             {
-                Int16 alto = window2.Alto;
-                Int16 ancho = window2.Ancho;
-                string titulo = window2.textBoxTitulo.Text;
-                string autor = window2.textBoxAutor.Text;
-                string sTipoCuadricula = window2.sTipoCuadricula;
+                Int16 alto = windowNuevo.Alto;
+                Int16 ancho = windowNuevo.Ancho;
+                string titulo = windowNuevo.textBoxTitulo.Text;
+                string autor = windowNuevo.textBoxAutor.Text;
+                string sTipoCuadricula = windowNuevo.sTipoCuadricula;
                 Archivo = "";
                 Nuevo_Esquema(ancho,alto,sTipoCuadricula);
             }

@@ -6,7 +6,7 @@ namespace Esquemas2
     /// <summary>
     /// Lógica de interacción para WindowNuevo.xaml
     /// </summary>
-    public partial class Window2 : Window
+    public partial class WindowNuevo : Window
     {
         short alto, ancho;
 
@@ -25,7 +25,7 @@ namespace Esquemas2
         public string sTipoCuadricula;
 
 
-        public Window2()
+        public WindowNuevo()
         {
             InitializeComponent();
             sTipoCuadricula = "Peyote"; //por defecto
