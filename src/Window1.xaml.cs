@@ -272,9 +272,9 @@ namespace Esquemas2
             for (j = 0; j < 20; j++)
                 for (i = 0; i < 9; i++)
                 {
-                    colorPro.R = tonos[(int) (icolors / 1) % 6];
-                    colorPro.G = tonos[(int) (icolors / 6) % 6];
-                    colorPro.B = tonos[(int) (icolors / 36) % 6];
+                    colorPro.R = tonos[icolors % 6];
+                    colorPro.G = tonos[(icolors / 6) % 6];
+                    colorPro.B = tonos[(icolors / 36) % 6];
                     colorPro.A = 255;
                     icolors++;
                     brush = new SolidColorBrush(colorPro);
@@ -347,7 +347,7 @@ namespace Esquemas2
             borrar = false;
             pipeta = false;
         }
-        private void Window1_MouseMove(object sender, MouseEventArgs e)
+        private void Window1_MouseEnter(object sender, MouseEventArgs e)
         {
             if (e.LeftButton == MouseButtonState.Pressed && !pipeta)
             {
@@ -395,8 +395,8 @@ namespace Esquemas2
             // entries for the clamped size.
             if (alto > 100) { alto = 100; }
             if (ancho > 200) { ancho = 200; }
-            m_alto = Int16.Parse(alto.ToString());
-            m_ancho = Int16.Parse(ancho.ToString());
+            m_alto = (Int16)alto;
+            m_ancho = (Int16)ancho;
             pipeta = false;
             borrar = false;
             Tipo = tipo;
@@ -513,7 +513,7 @@ namespace Esquemas2
                         }
 
                         grid[i, j].MouseLeftButtonDown += new MouseButtonEventHandler(Window1_MouseLeftButtonDown);
-                        grid[i, j].MouseEnter += new MouseEventHandler(Window1_MouseMove);
+                        grid[i, j].MouseEnter += new MouseEventHandler(Window1_MouseEnter);
                         rectangles[i, j].Width = 18;
                         rectangles[i, j].Height = 18;
 
@@ -545,8 +545,6 @@ namespace Esquemas2
             {
                 Int16 alto = windowNuevo.Alto;
                 Int16 ancho = windowNuevo.Ancho;
-                string titulo = windowNuevo.textBoxTitulo.Text;
-                string autor = windowNuevo.textBoxAutor.Text;
                 string sTipoCuadricula = windowNuevo.sTipoCuadricula;
                 Archivo = "";
                 Nuevo_Esquema(ancho,alto,sTipoCuadricula);
@@ -658,7 +656,7 @@ namespace Esquemas2
 
                     // The fifth byte of each record is read only to keep the stream aligned on the
                     // next bead; its value is not used.
-                    byte readIndex = binaryReader.ReadByte();
+                    binaryReader.ReadByte();
                 }
                 binaryReader.Close();
                 filestream.Close();
@@ -916,8 +914,8 @@ namespace Esquemas2
                 int pixelWidth = image.PixelWidth;
                 int pixelHeight = image.PixelHeight;
                 FormatConvertedBitmap imageBgra = new FormatConvertedBitmap(image, PixelFormats.Bgra32, null, 0);
-                byte[] index = new byte[4];
-                Color[] colorrs = new Color[pixelHeight*pixelWidth];
+                byte[] pixel = new byte[4];
+                Color[] coloresRocallas = new Color[pixelHeight*pixelWidth];
                 int cont = 0;
                 System.Windows.Int32Rect rect = new Int32Rect();
                 for (int y = 0; y < pixelHeight; y++)
@@ -933,7 +931,7 @@ namespace Esquemas2
                             // Each pixel is copied as four bytes in Bgra32, whatever the file's
                             // format, so byte 2 is red and byte 0 is blue. The alpha is forced to
                             // 255 so that every imported pixel becomes a visible bead.
-                            imageBgra.CopyPixels(rect, index, 4, 0);
+                            imageBgra.CopyPixels(rect, pixel, 4, 0);
                         }
                         catch(Exception exception)
                         {
@@ -941,10 +939,10 @@ namespace Esquemas2
                             return;
                         }
 
-                        colorrs[cont].R = index[2];
-                        colorrs[cont].G = index[1];
-                        colorrs[cont].B = index[0];
-                        colorrs[cont].A = 255;
+                        coloresRocallas[cont].R = pixel[2];
+                        coloresRocallas[cont].G = pixel[1];
+                        coloresRocallas[cont].B = pixel[0];
+                        coloresRocallas[cont].A = 255;
                         cont++;
 
                         
@@ -953,7 +951,7 @@ namespace Esquemas2
                 Archivo = "";
                 // The imported pattern is unsaved, so the file name is cleared and the next save
                 // asks for one.
-                Nuevo_Esquema(pixelWidth, pixelHeight, windowImportar.sTipoCuadricula, colorrs);
+                Nuevo_Esquema(pixelWidth, pixelHeight, windowImportar.sTipoCuadricula, coloresRocallas);
             }
         }
     }
