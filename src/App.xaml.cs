@@ -5,7 +5,7 @@ namespace Esquemas2{
 
         private void Application_Startup(object sender, StartupEventArgs e){
             // With no argument, "archivo" is an empty string rather than absent.
-            try{ this.Properties["archivo"] = e.Args[0].ToString();}
+            try{ this.Properties["archivo"] = e.Args[0];}
             catch { this.Properties["archivo"] = ""; }
         }
     }

@@ -22,7 +22,7 @@ namespace Esquemas2
             set { giro = value; giro %= 360; }
         }
 
-        public WindowVista(int _ancho, int _alto, string stringReader)
+        public WindowVista(int _ancho, int _alto, string sRocallas)
         {
             ancho = _ancho;
             alto = _alto;
@@ -32,8 +32,8 @@ namespace Esquemas2
             Canvas can1 ;
             try
             {
-                StringReader stringReader2 = new StringReader(stringReader);
-                XmlReader xmlReader = XmlReader.Create(stringReader2);                
+                StringReader stringReader = new StringReader(sRocallas);
+                XmlReader xmlReader = XmlReader.Create(stringReader);                
                 can1 = (Canvas)XamlReader.Load(xmlReader);
             }
             catch (Exception e) { MessageBox.Show("No se ha podido leer"); Console.WriteLine("No se ha podido abrir el esquema. {0}.", e.Message); return; }
